@@ -1,0 +1,10 @@
+namespace MediaFileInfo.FileFormats.Asf
+{
+    public enum ImageTypes
+    {
+        none,
+        bmp,
+        jpeg,
+        gif
+    }
+}

@@ -1,0 +1,8 @@
+namespace MediaFileInfo
+{
+    public interface ITagReader
+    {
+        bool HasTag { get; }
+        MediaFileInfo ReadTag();
+    }
+}
