@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using MediaFileInfo.Enums;
 
 namespace MediaFileInfo
@@ -21,8 +22,8 @@ namespace MediaFileInfo
 			string FileNameOnly;
 			string pathNameOnly;
 
-			FileNameOnly = stream.Name.Substring(stream.Name.LastIndexOf(@"\") + 1);
-			pathNameOnly = stream.Name.Substring(0, stream.Name.LastIndexOf(@"\"));
+			FileNameOnly = stream.Name.Substring(stream.Name.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+			pathNameOnly = stream.Name.Substring(0, stream.Name.LastIndexOf(Path.DirectorySeparatorChar));
 
 			Shell32.IShellDispatch4 shell = new Shell32.ShellClass();
 			Shell32.Folder shellFolder = shell.NameSpace(pathNameOnly);

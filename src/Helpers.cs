@@ -35,7 +35,7 @@ namespace MediaFileInfo
                 return null;
 			
             string fileWithoutExtension = filename.Substring(filename.LastIndexOf("."));
-            string fileOnly = filename.Substring(filename.LastIndexOf("\\") + 1);
+            string fileOnly = filename.Substring(filename.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
             fileOnly = fileOnly.Substring(0, fileOnly.Length - fileWithoutExtension.Length);
 
 			if (isFilename)

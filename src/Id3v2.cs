@@ -76,8 +76,9 @@ namespace MediaFileInfo
             byte tempData = 0;
 
             int SkipBytes = Version.Minor == 2 ? 3 : 4;
+            int HeaderSize = SkipBytes == 3 ? 6 : 10;
 
-            while (Length > 10)
+            while (Length > HeaderSize)
             {
                 tempData = Data.ReadByte();
 
@@ -115,7 +116,7 @@ namespace MediaFileInfo
                     if (!particularProcessing)
                         Data.Position = preframePosition + FrameLength;
 
-                    Length -= FrameLength + 10;
+                    Length -= FrameLength + HeaderSize;
                 }
             }
             return info;
@@ -138,6 +139,7 @@ namespace MediaFileInfo
             {
                 EncodingTypes FrameEncoding;
                 FrameEncoding = (EncodingTypes)Data.ReadByte();
+                Length--;
                 Data.ReadByte(); //MimeType
 
                 Length--;

@@ -4,11 +4,7 @@ using System.Linq;
 using System.ComponentModel;
 using System.IO;
 using MediaFileInfo.FileFormats.Asf;
-using MediaFileInfo.FileFormats.MP3;
-using MediaFileInfo.FileFormats.Video;
-using MediaFileInfo.FileFormats.Images;
 using MediaFileInfo.FileFormats.Ogg;
-using MediaFileInfo.FileFormats.Id3v2;
 
 namespace MediaFileInfo
 {

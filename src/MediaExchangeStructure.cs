@@ -48,11 +48,8 @@ namespace MediaFileInfo
             root.Add(new MediaTreeItem("Music", musicList));
             root.Add(new MediaTreeItem("Movies", movieList));
             root.Add(new MediaTreeItem("Books", bookList));
-
-            foreach (var item in root)
-            {
-                item.Initialize();
-            }
+            Children = root;
+            Initialize();
         }
 
         public MediaExchangeStructure()
