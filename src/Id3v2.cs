@@ -95,6 +95,10 @@ namespace MediaFileInfo
 
                     FrameLength = Convert.ToInt32(Data.ReadUInt(SkipBytes));
 
+                    // ID3v2.4 frame sizes are syncsafe: seven bits a byte
+                    if (Version.Minor == 4)
+                        FrameLength = (FrameLength & 0x7F) | (FrameLength >> 1 & 0x3F80) | (FrameLength >> 2 & 0x1FC000) | (FrameLength >> 3 & 0xFE00000);
+
                     if (SkipBytes == 4)
                         fFlags = (FrameFlags)Data.ReadUInt(2);
                     else

@@ -77,11 +77,12 @@ namespace MediaFileInfo.Tests
         }
 
         /// <summary>
-        /// A frame with a three-letter (ID3v2.2) or four-letter (ID3v2.3) id.
+        /// A frame with a three-letter (ID3v2.2) or four-letter (ID3v2.3, syncsafe size for ID3v2.4) id.
         /// </summary>
-        public static byte[] Frame(string id, byte[] data)
+        public static byte[] Frame(string id, byte[] data, byte version = 3)
         {
-            byte[] size = BitConverter.GetBytes(data.Length).Reverse().Skip(4 - id.Length).ToArray();
+            int length = version == 4 ? (data.Length & 0x7F) | (data.Length << 1 & 0x7F00) | (data.Length << 2 & 0x7F0000) : data.Length;
+            byte[] size = BitConverter.GetBytes(length).Reverse().Skip(4 - id.Length).ToArray();
             return Concat(Ascii(id), size, new byte[id.Length == 4 ? 2 : 0], data);
         }
 
