@@ -144,7 +144,8 @@ namespace MediaFileInfo
 				}
 				default:
 				{
-					return System.Text.Encoding.Default;
+					// ID3v2's encoding 0 is ISO-8859-1; Encoding.Default is UTF-8 on .NET Core
+					return System.Text.Encoding.Latin1;
 				}
 			}
 		}

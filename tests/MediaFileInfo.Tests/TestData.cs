@@ -88,7 +88,7 @@ namespace MediaFileInfo.Tests
 
         public static byte[] TextFrame(string id, string text)
         {
-            return Frame(id, Concat(new byte[] { 0 }, Ascii(text), new byte[] { 0 }));
+            return Frame(id, Concat(new byte[] { 0 }, Encoding.Latin1.GetBytes(text), new byte[] { 0 }));
         }
         #endregion
 
