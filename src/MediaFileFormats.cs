@@ -6,23 +6,23 @@ namespace MediaFileInfo
     {
         #region
         [DefaultValue(true)]
-        public bool IsMP3 { get; set; }
+        public bool IsMP3 { get; set; } = true;
         [DefaultValue(true)]
-        public bool IsMKV { get; set; }
+        public bool IsMKV { get; set; } = true;
         [DefaultValue(true)]
-        public bool IsWMA { get; set; }
+        public bool IsWMA { get; set; } = true;
         [DefaultValue(true)]
-        public bool IsWMV { get; set; }
+        public bool IsWMV { get; set; } = true;
         [DefaultValue(true)]
-        public bool IsAVI { get; set; }
+        public bool IsAVI { get; set; } = true;
         [DefaultValue(true)]
-        public bool IsMP4 { get; set; }
+        public bool IsMP4 { get; set; } = true;
         [DefaultValue(true)]
-        public bool IsOGG { get; set; }
+        public bool IsOGG { get; set; } = true;
         [DefaultValue(true)]
-        public bool IsDOC { get; set; }
+        public bool IsDOC { get; set; } = true;
         [DefaultValue(true)]
-        public bool IsPDF { get; set; }
+        public bool IsPDF { get; set; } = true;
         #endregion
     }
 }

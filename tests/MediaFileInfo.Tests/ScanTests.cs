@@ -27,15 +27,14 @@ namespace MediaFileInfo.Tests
             folder.Dispose();
         }
 
-        private MediaBrowser Scan(bool isSubfolders, bool isNotHidden, bool isMusicScanAlbum, bool isCombineSimilar = false, bool isMP3 = true,
+        private MediaBrowser Scan(bool isSubfolders, bool isNotHidden, bool isMusicScanAlbum, bool isCombineSimilar = false, MediaFileFormats formats = null,
             ProgressChangedEventHandler onProgress = null)
         {
             BackgroundWorker worker = new BackgroundWorker() { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
             worker.ProgressChanged += (sender, e) => progress.Add((ProgressInfo)e.UserState);
             worker.ProgressChanged += onProgress;
-            MediaFileFormats formats = new MediaFileFormats() { IsMP3 = isMP3, IsWMA = true, IsOGG = true, IsPDF = true };
 
-            return new MediaBrowser(folder.Path, formats, worker, isSubfolders, isCombineSimilar, false, isNotHidden, false, isMusicScanAlbum);
+            return new MediaBrowser(folder.Path, formats ?? new MediaFileFormats(), worker, isSubfolders, isCombineSimilar, false, isNotHidden, false, isMusicScanAlbum);
         }
 
         [Fact]
@@ -65,7 +64,7 @@ namespace MediaFileInfo.Tests
         [Fact]
         public void Scan_SkipsAFormatThatIsSwitchedOff()
         {
-            Assert.Empty(Scan(true, true, false, isMP3: false).structure.Music);
+            Assert.Empty(Scan(true, true, false, formats: new MediaFileFormats() { IsMP3 = false }).structure.Music);
         }
 
         [Fact]
