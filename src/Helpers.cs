@@ -34,7 +34,7 @@ namespace MediaFileInfo
 			if (isSkipFile)
                 return null;
 			
-            string fileWithoutExtension = filename.Substring(filename.LastIndexOf("."));
+            string fileWithoutExtension = System.IO.Path.GetExtension(filename);
             string fileOnly = filename.Substring(filename.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
             fileOnly = fileOnly.Substring(0, fileOnly.Length - fileWithoutExtension.Length);
 

@@ -62,13 +62,15 @@ namespace MediaFileInfo.Tests
                 new object[] { info.Title, info.Artist, info.Album, info.Year, info.Comment, info.TrackNumber });
         }
 
-        [Fact]
-        public void Mp3_WithoutTag_TakesTheFileName()
+        [Theory]
+        [InlineData("Some Song.mp3")]
+        [InlineData("Some Song")]
+        public void Mp3_WithoutTag_TakesTheFileName(string name)
         {
             Helpers.isFilename = true;
             Helpers.isFullPath = Helpers.isSkipFile = false;
 
-            MediaFileInfo info = Mp3("Some Song.mp3", new byte[200]);
+            MediaFileInfo info = Mp3(name, new byte[200]);
 
             Assert.Equal(new[] { "Some Song", "Some Song", "Some Song" }, new[] { info.Title, info.Artist, info.Album });
         }
