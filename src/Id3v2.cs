@@ -213,7 +213,8 @@ namespace MediaFileInfo
 				#region Artist Fallback
                 case ("TPE2"):
                 {
-                    info.Artist = tagDataString;
+                    if (string.IsNullOrEmpty(info.Artist))
+                        info.Artist = tagDataString;
                     break;
                 }
 				#endregion

@@ -36,7 +36,7 @@ namespace MediaFileInfo.Tests
             byte[] picture = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
             byte[] apic = Frame("APIC", Concat(new byte[] { 0 }, Ascii("image/png\0"), new byte[] { 3 }, Ascii("cover\0"), picture), version);
 
-            MediaFileInfo info = Mp3("a.mp3", Id3v2(version, 0, TextFrame("TIT2", "Song"), apic, TextFrame("TPE1", "Singér"), TextFrame("TALB", "Record"),
+            MediaFileInfo info = Mp3("a.mp3", Id3v2(version, 0, TextFrame("TIT2", "Song"), apic, TextFrame("TPE1", "Singér"), TextFrame("TPE2", "Band"), TextFrame("TALB", "Record"),
                 TextFrame("TRCK", "3/12"), TextFrame("TYER", "2001"), TextFrame("TLEN", "185000")));
 
             Assert.Equal(new object[] { "Song", "Singér", "Record", 3, "2001", "3:5", Filetype.Audio },
