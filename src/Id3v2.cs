@@ -54,6 +54,14 @@ namespace MediaFileInfo
 
 			ReadLength();
 
+			// An extended header comes before the frames; ID3v2.3 counts it without its 4-byte size
+			if (Version.Minor > 2 && (Flags & ID3v2Flags.ExtendedHeader) != 0)
+			{
+				int extendedLength = Convert.ToInt32(stream.ReadUInt(4)) + (Version.Minor == 3 ? 4 : 0);
+				stream.Seek(extendedLength - 4, SeekOrigin.Current);
+				Length -= extendedLength;
+			}
+
 			ReadFrames(stream, Length, info);
 
             info.Filename = stream.Name;
