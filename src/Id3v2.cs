@@ -254,7 +254,7 @@ namespace MediaFileInfo
                     int sec = totsec % 60;
 
                     if (ms != 0)
-                        info.Length = string.Format("{0}:{1}", mins, sec);
+                        info.Length = string.Format("{0}:{1:00}", mins, sec);
                     else
                         info.Length = tagDataString;
                     break;

@@ -39,7 +39,7 @@ namespace MediaFileInfo.Tests
             MediaFileInfo info = Mp3("a.mp3", Id3v2(version, 0, TextFrame("TIT2", "Song"), apic, TextFrame("TPE1", "Singér"), TextFrame("TPE2", "Band"), TextFrame("TALB", "Record"),
                 TextFrame("TRCK", "3/12"), TextFrame("TYER", "2001"), TextFrame("TLEN", "185000")));
 
-            Assert.Equal(new object[] { "Song", "Singér", "Record", 3, "2001", "3:5", Filetype.Audio },
+            Assert.Equal(new object[] { "Song", "Singér", "Record", 3, "2001", "3:05", Filetype.Audio },
                 new object[] { info.Title, info.Artist, info.Album, info.TrackNumber, info.Year, info.Length, info.Mediatype });
             Assert.Equal(picture, info.Picture);
         }
@@ -96,7 +96,7 @@ namespace MediaFileInfo.Tests
             {
                 MediaFileInfo info = new WMA(stream).Load();
 
-                Assert.Equal(new object[] { "Song", "Singer", "Record", "2005", 7, "Jazz", "1:5", Filetype.Audio, file },
+                Assert.Equal(new object[] { "Song", "Singer", "Record", "2005", 7, "Jazz", "1:05", Filetype.Audio, file },
                     new object[] { info.Title, info.Artist, info.Album, info.Year, info.TrackNumber, info.Genre, info.Length, info.Mediatype, info.Filename });
             }
         }
@@ -133,7 +133,7 @@ namespace MediaFileInfo.Tests
             {
                 MediaFileInfo info = new Ogg(stream).Load();
 
-                Assert.Equal(new object[] { "Song", "Singer", "Record", "2010", 2, "Folk", "1:5", Filetype.Audio },
+                Assert.Equal(new object[] { "Song", "Singer", "Record", "2010", 2, "Folk", "1:05", Filetype.Audio },
                     new object[] { info.Title, info.Artist, info.Album, info.Year, info.TrackNumber, info.Genre, info.Length, info.Mediatype });
             }
         }

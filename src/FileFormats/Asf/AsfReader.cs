@@ -92,7 +92,7 @@ namespace MediaFileInfo.FileFormats.Asf
 			ulong preroll = reader.ReadUInt64();
 
 			long totsec = ((long)(playDuration / 10000) - (long)preroll) / 1000;
-			info.Length = string.Format("{0}:{1}", totsec / 60, totsec % 60);
+			info.Length = string.Format("{0}:{1:00}", totsec / 60, totsec % 60);
 		}
 
 		private void ReadContentDescription(MediaFileInfo info)

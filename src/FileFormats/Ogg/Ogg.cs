@@ -78,7 +78,7 @@ namespace MediaFileInfo.FileFormats.Ogg
 				ReadComments(packets[1], info);
 
 			long totsec = granulePosition / BitConverter.ToUInt32(packets[0], 12);
-			info.Length = string.Format("{0}:{1}", totsec / 60, totsec % 60);
+			info.Length = string.Format("{0}:{1:00}", totsec / 60, totsec % 60);
 
 			return info;
 		}
