@@ -156,7 +156,11 @@ namespace MediaFileInfo
 
                 Length--;
 
-                Data.ReadText(Length, EncodingTypes.Ascii, ref Length, true);
+                // ID3v2.2 names the image format in three letters, with no terminator
+                if (Version.Minor == 2)
+                    Data.ReadText(2, EncodingTypes.Ascii, ref Length, false);
+                else
+                    Data.ReadText(Length, EncodingTypes.Ascii, ref Length, true);
 
                 Data.ReadByte();
 

@@ -47,10 +47,12 @@ namespace MediaFileInfo.Tests
         [Fact]
         public void Mp3_ReadsEveryFrameOfAnId3v22TagWithoutPadding()
         {
-            MediaFileInfo info = Mp3("a.mp3", Id3v2(2, 0, TextFrame("TT2", "Song"), TextFrame("TP1", "Singer"),
-                TextFrame("TAL", "Record"), TextFrame("TRK", "7")));
+            byte[] picture = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+            MediaFileInfo info = Mp3("a.mp3", Id3v2(2, 0, TextFrame("TT2", "Song"), Frame("PIC", Concat(new byte[] { 0 }, Ascii("PNG"), new byte[] { 3 }, Ascii("cover\0"), picture)),
+                TextFrame("TP1", "Singer"), TextFrame("TAL", "Record"), TextFrame("TRK", "7")));
 
             Assert.Equal(new object[] { "Song", "Singer", "Record", 7 }, new object[] { info.Title, info.Artist, info.Album, info.TrackNumber });
+            Assert.Equal(picture, info.Picture);
         }
 
         [Fact]
