@@ -18,11 +18,7 @@ namespace ScanFolder
                 return 1;
             }
 
-            MediaFileFormats formats = new MediaFileFormats()
-            {
-                IsMP3 = true, IsMKV = true, IsWMA = true, IsWMV = true, IsAVI = true,
-                IsMP4 = true, IsOGG = true, IsDOC = true, IsPDF = true
-            };
+            MediaFileFormats formats = new MediaFileFormats();
             Helpers.isFilename = true;
 
             BackgroundWorker worker = new BackgroundWorker() { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
