@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using System.IO;
+using MediaFileInfo.Enums;
 using MediaFileInfo.FileFormats.Asf;
 using MediaFileInfo.FileFormats.Ogg;
 
@@ -79,7 +80,7 @@ namespace MediaFileInfo
 
                             if (isRootCall)
                             {
-                                percentage = (double)(++DirectoryCursor) / (double)directories.Count() * 100;
+                                percentage = (double)(++DirectoryCursor) / directories.Count() * 100;
                                 mediaWorker.ReportProgress(0, new ProgressInfo(FileCursor, FileCount, percentage));
                             }
                         }
@@ -176,7 +177,7 @@ namespace MediaFileInfo
                     {
                         mediaWorker.ReportProgress(0, new ProgressInfo(++FileCursor, FileCount, isRootCall ? 100d : percentage));
 
-                        if (info.Mediatype == global::MediaFileInfo.Enums.Filetype.Audio)
+                        if (info.Mediatype == Filetype.Audio)
                         {
                             #region Music
 
@@ -184,7 +185,7 @@ namespace MediaFileInfo
 
                             #endregion
                         }
-                        else if (info.Mediatype == global::MediaFileInfo.Enums.Filetype.Video)
+                        else if (info.Mediatype == Filetype.Video)
                         {
                             #region Video
 
@@ -192,7 +193,7 @@ namespace MediaFileInfo
 
                             #endregion
                         }
-                        else if (info.Mediatype == global::MediaFileInfo.Enums.Filetype.Document)
+                        else if (info.Mediatype == Filetype.Document)
                         {
                             #region Books
 
