@@ -34,9 +34,9 @@ namespace MediaFileInfo
 			if (isSkipFile)
                 return null;
 			
-            string fileWithoutExtension = System.IO.Path.GetExtension(filename);
+            string extension = System.IO.Path.GetExtension(filename);
             string fileOnly = filename.Substring(filename.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
-            fileOnly = fileOnly.Substring(0, fileOnly.Length - fileWithoutExtension.Length);
+            fileOnly = fileOnly.Substring(0, fileOnly.Length - extension.Length);
 
 			if (isFilename)
 			{
