@@ -41,11 +41,7 @@ namespace MediaFileInfo
 					return false;
 
 				stream.Seek(-(Size), SeekOrigin.End);
-				string ID ;
-
-				ID = stream.ReadText(3, EncodingTypes.Ascii);
-
-				return ID == TagIdentifier;
+				return stream.ReadText(3, EncodingTypes.Ascii) == TagIdentifier;
 			}
 		}
 		/// <summary>

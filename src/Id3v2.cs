@@ -120,13 +120,10 @@ namespace MediaFileInfo
                     if (FrameLength < 0 || FrameLength > Length)
                         throw new FileLoadException("This file contains a frame that is larger than the remaining ID3 tag data.");
 
-                    bool particularProcessing = false;
-
                     if (Helpers.IsAddable(Frame))
                         AddFrame(Frame, fFlags, stream, FrameLength, info);
 
-                    if (!particularProcessing)
-                        Data.Position = preframePosition + FrameLength;
+                    Data.Position = preframePosition + FrameLength;
 
                     Length -= FrameLength + HeaderSize;
                 }
@@ -303,8 +300,7 @@ namespace MediaFileInfo
 
         private void ReadVersion()
         {
-            Version version = new Version("2." + stream.ReadByte().ToString() + '.' + stream.ReadByte().ToString());
-            Version = version;
+            Version = new Version("2." + stream.ReadByte().ToString() + '.' + stream.ReadByte().ToString());
         }
 
         private void ReadFlags()
