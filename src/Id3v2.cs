@@ -81,33 +81,33 @@ namespace MediaFileInfo
             string Frame = string.Empty;
             int FrameLength = -1;
             FrameFlags fFlags = 0;
-            byte tempData = 0;
+            byte nextByte = 0;
 
-            int SkipBytes = Version.Minor == 2 ? 3 : 4;
-            int HeaderSize = SkipBytes == 3 ? 6 : 10;
+            int FieldSize = Version.Minor == 2 ? 3 : 4;
+            int HeaderSize = FieldSize == 3 ? 6 : 10;
 
             while (Length > HeaderSize)
             {
-                tempData = Data.ReadByte();
+                nextByte = Data.ReadByte();
 
-                if (tempData == 0)
+                if (nextByte == 0)
                     Length--;
                 else
                 {
                     Data.Seek(-1, SeekOrigin.Current);
 
-                    Frame = Data.ReadText(SkipBytes, EncodingTypes.Ascii);
+                    Frame = Data.ReadText(FieldSize, EncodingTypes.Ascii);
 
-                    if (SkipBytes == 3)
+                    if (FieldSize == 3)
                         Frame = Helpers.Get4LetterID3v2ID(Frame);
 
-                    FrameLength = Convert.ToInt32(Data.ReadUInt(SkipBytes));
+                    FrameLength = Convert.ToInt32(Data.ReadUInt(FieldSize));
 
                     // ID3v2.4 frame sizes are syncsafe: seven bits a byte
                     if (Version.Minor == 4)
                         FrameLength = (FrameLength & 0x7F) | (FrameLength >> 1 & 0x3F80) | (FrameLength >> 2 & 0x1FC000) | (FrameLength >> 3 & 0xFE00000);
 
-                    if (SkipBytes == 4)
+                    if (FieldSize == 4)
                         fFlags = (FrameFlags)Data.ReadUInt(2);
                     else
                         fFlags = 0;
